@@ -1,0 +1,6 @@
+/// <summary>
+/// The class a car races in.
+/// </summary>
+public enum CarClass
+{
+}
