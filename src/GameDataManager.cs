@@ -60,6 +60,7 @@ public class GameDataManager : MonoBehaviour
 
     public void CarAsNFTGarage()
     {
+        CarDataLoaded = false;
         StartCoroutine(Cor_Get(Link.Link_CarAsNFTGarage(), request =>
         {
             OwnedCars = JsonUtility.FromJson<OwnedCarList>(request.downloadHandler.text);

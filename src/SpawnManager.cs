@@ -47,7 +47,6 @@ public class SpawnManager : MonoBehaviour
                 owned.Add(car);
             }
         }
-        Debug.Log($"[SpawnManager] {owned.Count} owned cars");
         return owned.ToArray();
     }
     #endregion

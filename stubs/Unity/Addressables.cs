@@ -1,5 +1,4 @@
-// Stand-in for Addressables: assets that the host registers under keys, loaded and instantiated at
-// once. Written for this project, not Unity's.
+// Stand-in for Addressables: assets that the host registers under keys, loaded at once.
 using System;
 using System.Collections.Generic;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -36,7 +35,7 @@ namespace UnityEngine.AddressableAssets
 
     public static class Addressables
     {
-        internal static readonly Dictionary<object, Object> assets = new Dictionary<object, Object>();
+        internal static readonly Dictionary<object, Object> assets = new();
 
         /// <summary>The host's catalogue: an asset under its key.</summary>
         public static void Register(string key, Object asset) => assets[key] = asset;
@@ -45,7 +44,6 @@ namespace UnityEngine.AddressableAssets
         {
             if (key is AssetReference reference) key = reference.RuntimeKey;
             if (assets.TryGetValue(key, out Object asset) && asset is T found) return new AsyncOperationHandle<T>(found, AsyncOperationStatus.Succeeded);
-            Debug.LogError("Addressables: no asset under the key " + key);
             return new AsyncOperationHandle<T>(default, AsyncOperationStatus.Failed);
         }
 

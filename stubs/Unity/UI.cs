@@ -1,5 +1,5 @@
 // Stand-in for uGUI (UnityEngine.UI, UnityEngine.Events) and TextMeshPro (TMPro): the widgets that
-// the scripts set, as the screen's text shows them. Written for this project, not Unity's.
+// the scripts set, as the screen's text shows them.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -35,7 +35,7 @@ namespace UnityEngine.UI
     public class Button : Behaviour
     {
         public bool interactable = true;
-        public UnityEvent onClick = new UnityEvent();
+        public UnityEvent onClick = new();
         internal override string Show() => interactable ? null : "[not interactable]";
     }
 }
@@ -53,7 +53,7 @@ namespace TMPro
     public class TMP_InputField : Behaviour
     {
         public string text = "";
-        public UnityEvent<string> onSubmit = new UnityEvent<string>();
+        public UnityEvent<string> onSubmit = new();
 
         /// <summary>Gives the field the keyboard; here the host's typed text reaches it either way.</summary>
         public void ActivateInputField() { }
