@@ -9,7 +9,8 @@ string shown = Host.Screen();
 Console.WriteLine(shown);
 Game.SecondPassed = () =>
 {
-    if (Host.Screen() != shown) Console.WriteLine(shown = Host.Screen());
+    string screen = Host.Screen();
+    if (screen != shown) Console.WriteLine(shown = screen);
 };
 for (string line; (line = Console.ReadLine()) != null;)
 {

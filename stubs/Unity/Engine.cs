@@ -24,6 +24,7 @@ public static class Host
     internal static double time;
     internal static int frame;
     public static string SceneName { get; private set; }
+    internal static IEnumerable<Component> LiveComponents => Objects.Where(o => o.live).SelectMany(o => o.components);
 
     /// <summary>Starts a fresh world: no objects, scenes, assets or time.</summary>
     public static void Reset()
@@ -52,7 +53,7 @@ public static class Host
         frame++;
         time += FrameTime;
         if (loading >= 0) LoadPending();
-        List<MonoBehaviour> live = Objects.Where(o => o.live).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList();
+        List<MonoBehaviour> live = LiveComponents.OfType<MonoBehaviour>().ToList();
         foreach (MonoBehaviour b in live.Where(b => !b.started && b.Running)) { b.started = true; b.Send("Start"); }
         foreach (MonoBehaviour b in live.Where(b => b.started && b.Running)) b.Send("Update");
         foreach (Coroutine c in Routines.ToList()) if (Routines.Contains(c) && c.Ready) c.Step();

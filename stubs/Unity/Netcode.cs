@@ -62,8 +62,7 @@ public class NetworkManager : MonoBehaviour
 
     internal void SpawnSceneObjects()
     {
-        foreach (NetworkObject n in Host.Objects.Where(o => o.live).SelectMany(o => o.components).OfType<NetworkObject>().Where(n => !n.IsSpawned).ToList())
-            n.Spawn();
+        foreach (NetworkObject n in Host.LiveComponents.OfType<NetworkObject>().Where(n => !n.IsSpawned).ToList()) n.Spawn();
     }
 }
 
