@@ -19,9 +19,6 @@ public static class Game
     static string serverAddress;
     static GameObject playerPrefab;
 
-    /// <summary>Called after each whole second of a longer wait, so that the start can show it.</summary>
-    public static Action SecondPassed;
-
     public static GameServer.Server Start(string server, string prefs)
     {
         Host.Reset();
@@ -67,11 +64,6 @@ public static class Game
                 }
                 break;
             case "wait" when words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds):
-                for (; seconds > 1; seconds--)
-                {
-                    Host.Run(1);
-                    SecondPassed?.Invoke();
-                }
                 Host.Run(seconds);
                 return null;
             case "join" or "leave" when words.Length == 2 && ulong.TryParse(words[1], out ulong clientId):

@@ -5,16 +5,10 @@ using UnityEngine;
 string server = Environment.GetEnvironmentVariable("GAME_SERVER") ?? "http://127.0.0.1:5080/";
 string prefs = Environment.GetEnvironmentVariable("PLAYERPREFS") ?? "playerprefs.txt";
 using GameServer.Server gameServer = Game.Start(server, prefs);
-string shown = Host.Screen();
-Console.WriteLine(shown);
-Game.SecondPassed = () =>
-{
-    string screen = Host.Screen();
-    if (screen != shown) Console.WriteLine(shown = screen);
-};
+Console.WriteLine(Host.Screen());
 for (string line; (line = Console.ReadLine()) != null;)
 {
     string answer = Game.Command(line);
     if (answer != null) Console.WriteLine(answer);
-    Console.WriteLine(shown = Host.Screen());
+    Console.WriteLine(Host.Screen());
 }
