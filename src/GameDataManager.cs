@@ -86,7 +86,7 @@ public class GameDataManager : MonoBehaviour
 
     private IEnumerator Cor_Get(string url, Action<UnityWebRequest> onSuccess)
     {
-        UnityWebRequest webRequest = UnityWebRequest.Get(url);
+        using UnityWebRequest webRequest = UnityWebRequest.Get(url);
         webRequest.SetRequestHeader("Authorization", "Bearer " + DataHolder.access_token);
         yield return webRequest.SendWebRequest();
         if (webRequest.result == UnityWebRequest.Result.Success)

@@ -51,6 +51,12 @@ public class LobbySystem : NetworkBehaviour
         }
     }
 
+    public override void OnNetworkDespawn()
+    {
+        NetworkManager.OnClientConnectedCallback -= HandleClientConnected;
+        NetworkManager.OnClientDisconnectCallback -= HandleClientDisconnected;
+    }
+
     private void HandleClientConnected(ulong clientId)
     {
         if (!lobbyPlayers.Contains(clientId))

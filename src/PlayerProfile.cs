@@ -93,8 +93,8 @@ public class PlayerProfile : MonoBehaviour
         lowerXPText.text = lowerXPLimit.ToString();
         upperXPText.text = upperXPLimit.ToString();
         // Fraction of the way between the previous and next reward, e.g. 150 XP between 100 and
-        // 200 gives 0.5. Equal limits divide by zero.
-        float fillamout = (currentXP - lowerXPLimit) / (upperXPLimit - lowerXPLimit);
+        // 200 gives 0.5. Equal limits, as at the top level, give a full bar.
+        float fillamout = upperXPLimit != lowerXPLimit ? (currentXP - lowerXPLimit) / (upperXPLimit - lowerXPLimit) : 1f;
         XPBar.fillAmount = fillamout;
     }
     private void SetProfileImage(Texture2D texture)
@@ -148,7 +148,7 @@ public class PlayerProfile : MonoBehaviour
             yield break;
         }
       
-        UnityWebRequest webRequest = UnityWebRequest.Post(gameDataManager.Link.Link_SaveProfileImage() + gameDataManager.DataHolder.data._id, form);
+        using UnityWebRequest webRequest = UnityWebRequest.Post(gameDataManager.Link.Link_SaveProfileImage() + gameDataManager.DataHolder.data._id, form);
         webRequest.SetRequestHeader("Authorization", "Bearer " + gameDataManager.DataHolder.access_token);
 
         yield return webRequest.SendWebRequest();
@@ -170,6 +170,8 @@ public class PlayerProfile : MonoBehaviour
         }
         else
         {
+            Debug.LogError("Username not saved: " + webRequest.error);
+            DisplayPlayerDetails();
             if (SaveButton != null) SaveButton.interactable = true;
             if (ExitButton != null) ExitButton.interactable = true;
             LoadingCanvas.Instance.DisableAllLoadingScreens();

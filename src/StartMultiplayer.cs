@@ -27,8 +27,9 @@ public class StartMultiplayer : MonoBehaviour
             NetworkManager.Singleton.StartHost(); // Start as host
         }
 
-        // Runs even when already a client; Spawn below is only valid on the server.
-        LoadMultiplayerLevel();
+        // Only the server loads and spawns the level; clients get it from the server.
+        if (NetworkManager.Singleton.IsServer)
+            LoadMultiplayerLevel();
     }
 
     void LoadMultiplayerLevel()

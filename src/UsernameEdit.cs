@@ -31,8 +31,8 @@ public class UsernameEdit : MonoBehaviour
 
     void SaveUsername(string newUsername)
     {
-        // Stored under "Username", a different key from "UserName" that Logout deletes.
-        PlayerPrefs.SetString("Username", newUsername);
+        // Stored under "UserName", the key that Logout deletes.
+        PlayerPrefs.SetString("UserName", newUsername);
         PlayerPrefs.Save();
 
         usernameText.text = newUsername;

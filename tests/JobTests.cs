@@ -82,8 +82,10 @@ public sealed class JobTests : IDisposable
         Assert.Equal("Starting in: 1", Text("CountdownText"));
         Do("wait 1");
         Assert.True(lobby == null && level == null);
-        Assert.True(LobbySystem.Instance.GetComponent<NetworkObject>().IsSpawned);
+        Assert.True((lobby = LobbySystem.Instance).GetComponent<NetworkObject>().IsSpawned);
         Assert.True(Host.Find("Level(Clone)").GetComponent<NetworkObject>().IsSpawned);
+        Do("leave 3", "join 3", "wait 11");
+        Assert.True(lobby == LobbySystem.Instance);
     }
 
     [Fact]
@@ -154,7 +156,7 @@ public sealed class JobTests : IDisposable
     {
         Start();
         Do("click ProfileButton", "click EditButton", "type UsernameInput NewRacer");
-        Assert.Contains("Username=NewRacer", File.ReadAllLines(prefs));
+        Assert.Contains("UserName=NewRacer", File.ReadAllLines(prefs));
         Assert.Equal("NewRacer", ServerName);
         Assert.False(Interactable("SaveButton") || Interactable("ExitButton"));
         Do("wait 3");

@@ -110,7 +110,11 @@ public class Object
         {
             g.activeSelf = false;
             g.RefreshTree();
-            foreach (GameObject o in g.Tree()) { o.destroyed = true; Host.Objects.Remove(o); }
+            foreach (GameObject o in g.Tree())
+            {
+                foreach (Component c in o.components.Where(c => c.awoken)) c.Send("OnDestroy");
+                o.destroyed = true; Host.Objects.Remove(o);
+            }
             g.transform.parent?.children.Remove(g.transform);
         }
         else if (obj is Component c)

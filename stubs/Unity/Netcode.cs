@@ -86,6 +86,8 @@ public class NetworkObject : Behaviour
         foreach (NetworkBehaviour b in gameObject.components.OfType<NetworkBehaviour>().ToList()) b.OnNetworkSpawn();
     }
 
+    void OnDestroy() { if (IsSpawned) foreach (NetworkBehaviour b in gameObject.components.OfType<NetworkBehaviour>()) b.OnNetworkDespawn(); }
+
     internal override string Show() => IsSpawned ? $"[network object, owner {OwnerClientId}]" : null;
 }
 
@@ -95,6 +97,7 @@ public abstract class NetworkBehaviour : MonoBehaviour
     public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
     public bool IsOwner => GetComponent<NetworkObject>().OwnerClientId == NetworkManager.LocalClientId;
     public virtual void OnNetworkSpawn() { }
+    public virtual void OnNetworkDespawn() { }
 }
 
 public class NetworkList<T>

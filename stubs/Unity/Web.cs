@@ -21,7 +21,7 @@ public class DownloadHandler
 /// <summary>What a coroutine yields on; the request is done by then, so it resumes in the next frame.</summary>
 public class UnityWebRequestAsyncOperation { }
 
-public class UnityWebRequest
+public class UnityWebRequest : IDisposable
 {
     public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
@@ -39,6 +39,8 @@ public class UnityWebRequest
     /// <summary>Posts the form url-encoded.</summary>
     public static UnityWebRequest Post(string uri, WWWForm form) =>
         new UnityWebRequest(new HttpRequestMessage(HttpMethod.Post, uri) { Content = new FormUrlEncodedContent(form.fields) });
+
+    public void Dispose() => request.Dispose();
 
     public void SetRequestHeader(string name, string value) => request.Headers.TryAddWithoutValidation(name, value);
 
