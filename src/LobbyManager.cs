@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class LobbyManager : NetworkBehaviour
 {
-    #region VARIABLEs
+    #region VARIABLES
     public static LobbyManager Instance;
     private List<ulong> activePlayers = new List<ulong>();
     #endregion

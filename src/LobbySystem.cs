@@ -24,7 +24,7 @@ public class LobbySystem : NetworkBehaviour
     public event Action<float> OnCountdownTick;
     public event Action OnCountdownStarted;
     #endregion
-    #region MAIM_METHODS
+    #region MAIN_METHODS
     void Awake()
     {
         if (Instance == null)

@@ -29,7 +29,7 @@ public class PlayerProfile : MonoBehaviour
     [SerializeField] TMPro.TextMeshProUGUI Txt_ProfileName;
     #endregion
 
-    #region Main_Methods
+    #region MAIN_METHODS
     void Awake()
     {
         // Runs before the duplicate check, so a second copy is marked persistent and then
@@ -73,7 +73,7 @@ public class PlayerProfile : MonoBehaviour
         Init();
     }
     #endregion
-    #region Other_Methods  
+    #region OTHER_METHODS  
     private void Init()
     {
         Inbox.SetActive(false);
