@@ -39,7 +39,7 @@ public class MultiplayerGarage : MonoBehaviour
     readonly float maxSpeed = 28.13f;
     readonly float maxAcceleration = 5f;
     readonly float maxDurability = 90f;
-    readonly float maxHandeling = 50f;
+    readonly float maxHandling = 50f;
 
     #endregion
 
@@ -102,11 +102,11 @@ public class MultiplayerGarage : MonoBehaviour
     {
         if (OwnedCars.Length != 0)
         {
-            Carshorter();
+            AddOwnedCars();
         }
     }
 
-    void Carshorter()
+    void AddOwnedCars()
     {
         foreach (var item in OwnedCars)
         {
@@ -137,11 +137,11 @@ public class MultiplayerGarage : MonoBehaviour
     }
 
     /// <summary>
-    /// Equivalent to Current / Max, e.g. 14.065 of 28.13 gives 0.5.
+    /// The stat's share of a full bar, e.g. 14.065 of 28.13 gives 0.5.
     /// </summary>
-    float DisplayStats(float Max, float Current)
+    float StatFill(float Max, float Current)
     {
-        return (((Current * 100) / Max) * 0.01f);
+        return Current / Max;
     }
 
     void GarageStatsUpdate(int i)
@@ -169,10 +169,10 @@ public class MultiplayerGarage : MonoBehaviour
 
         G_CarImage.sprite = car.carIcon;
 
-        G_topSpeed.fillAmount = DisplayStats(maxSpeed, carstat.topSpeed);
-        G_acceleration.fillAmount = DisplayStats(maxAcceleration, carstat.accleration);
-        G_handeling.fillAmount = DisplayStats(maxHandeling, carstat.handling);
-        G_durability.fillAmount = DisplayStats(maxDurability, carstat.maxHealth);
+        G_topSpeed.fillAmount = StatFill(maxSpeed, carstat.topSpeed);
+        G_acceleration.fillAmount = StatFill(maxAcceleration, carstat.accleration);
+        G_handeling.fillAmount = StatFill(maxHandling, carstat.handling);
+        G_durability.fillAmount = StatFill(maxDurability, carstat.maxHealth);
 
         // Convert back to km/h for display
         int speedKmph = Mathf.RoundToInt(carstat.topSpeed * 7.2f);
