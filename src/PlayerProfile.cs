@@ -26,7 +26,7 @@ public class PlayerProfile : MonoBehaviour
     public static PlayerProfile instance;
     [Header("Bottom Section")]
     [SerializeField] GameObject UserNameChangeCanvas;
-    [SerializeField] TMPro.TextMeshProUGUI Txt_ProfileName;
+    [SerializeField] TextMeshProUGUI Txt_ProfileName;
     #endregion
 
     #region MAIN_METHODS
@@ -94,8 +94,7 @@ public class PlayerProfile : MonoBehaviour
         upperXPText.text = upperXPLimit.ToString();
         // Fraction of the way between the previous and next reward, e.g. 150 XP between 100 and
         // 200 gives 0.5. Equal limits, as at the top level, give a full bar.
-        float fillamout = upperXPLimit != lowerXPLimit ? (currentXP - lowerXPLimit) / (upperXPLimit - lowerXPLimit) : 1f;
-        XPBar.fillAmount = fillamout;
+        XPBar.fillAmount = upperXPLimit != lowerXPLimit ? (currentXP - lowerXPLimit) / (upperXPLimit - lowerXPLimit) : 1f;
     }
     private void SetProfileImage(Texture2D texture)
     {
@@ -133,7 +132,6 @@ public class PlayerProfile : MonoBehaviour
             yield break;
         }
 
-        empty emptyData = new empty();
         WWWForm form = new WWWForm();
         string username = usernameText != null ? usernameText.text : "";
         form.AddField("username", username);
