@@ -11,7 +11,7 @@ public class UsernameEdit : MonoBehaviour
     public TextMeshProUGUI usernameText;       // Display text
     public TMP_InputField usernameInput;       // Input field
     public Button editButton;                  // Edit button
-    public PlayerProfile playerProfile;        // <-- Reference to PlayerProfile
+    public PlayerProfile playerProfile;        // Profile that sends the name
 
     void Start()
     {
@@ -44,7 +44,7 @@ public class UsernameEdit : MonoBehaviour
         {
             // SendUserName reads PlayerProfile's own usernameText, so that label must already hold
             // the new name for it to be sent.
-            playerProfile.SendUserName(); // <-- Call API properly
+            playerProfile.SendUserName();
         }
         else
         {
