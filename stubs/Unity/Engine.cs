@@ -120,6 +120,7 @@ public class Object
         else if (obj is Component c)
         {
             if (c.gameObject.live) c.Live(false);
+            if (c.awoken) c.Send("OnDestroy");
             c.gameObject.components.Remove(c);
             c.destroyed = true;
         }
