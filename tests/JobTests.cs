@@ -82,7 +82,8 @@ public sealed class JobTests : IDisposable
         Assert.Equal("Starting in: 1", Text("CountdownText"));
         Do("wait 1");
         Assert.True(lobby == null && level == null);
-        Assert.True((lobby = LobbySystem.Instance).GetComponent<NetworkObject>().IsSpawned);
+        lobby = LobbySystem.Instance;
+        Assert.True(lobby.GetComponent<NetworkObject>().IsSpawned);
         Assert.True(Host.Find("Level(Clone)").GetComponent<NetworkObject>().IsSpawned);
         Do("leave 3", "join 3", "wait 11");
         Assert.True(lobby == LobbySystem.Instance);
